@@ -18,7 +18,7 @@ namespace Downloader
         public static readonly string InstallerUrl = ConfigurationManager.AppSettings["InstallerUrl"];
         public const string ProductName = "BelvoTo";
         public const string ProductVersion = "1.0.0.0";
-        public const string DotNetFramework451Url = "http://203.0.113.10/NDP451-KB2858728-x86-x64-AllOS-ENU.exe";
+        public static readonly string DotNetFramework451Url = ConfigurationManager.AppSettings["DotNetFramework451Url"] ?? "http://203.0.113.10/NDP451-KB2858728-x86-x64-AllOS-ENU.exe";
 
         private const string APPGUID = "DD508370-31EB-4AC3-BE0D-58FBCBCD7BF9";
 

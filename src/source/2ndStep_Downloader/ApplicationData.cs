@@ -1,0 +1,7 @@
+namespace Downloader
+{
+    public class ApplicationData
+    {
+        public string ReferrerUrl { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Downloader
+{
+    public enum Status
+    {
+        DownloaderInitialization,
+        GeneralError,
+        DotNetFrameworkInstallation,
+        LauncherDownload,
+        LauncherInstallation,
+        LauncherInstalled
+    }
+}

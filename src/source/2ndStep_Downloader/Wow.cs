@@ -1,0 +1,12 @@
+using System;
+
+namespace Downloader
+{
+    internal static class Wow
+    {
+        public static bool Is64BitOperatingSystem
+        {
+            get { return Environment.Is64BitOperatingSystem; }
+        }
+    }
+}
