@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -22,13 +21,13 @@ namespace Downloader.Tests
         private readonly Process server;
         private readonly List<string> reports = new List<string>();
         private readonly List<string> requests = new List<string>();
-        private readonly StringBuilder output = new StringBuilder();
+        private readonly List<string> output = new List<string>();
         private Process downloader;
 
         public string AppDir => Path.Combine(dir, "app");
         public string LocalAppData => Path.Combine(dir, "home", ".local", "share", "BelvoTo");
         public string TempDir => Path.Combine(dir, "resume");
-        public string Output { get { lock (output) return output.ToString(); } }
+        public string Output { get { lock (output) return string.Join("\n", output); } }
 
         public DownloaderRun(params string[] settings)
         {
@@ -69,7 +68,7 @@ namespace Downloader.Tests
 
         public void Start(params string[] args)
         {
-            downloader = StartProcess("mono", "Downloader.exe " + string.Join(" ", args), null, null);
+            downloader = StartProcess("mono", "Downloader.exe " + string.Join(" ", args), output, output);
         }
 
         // Starts Downloader.exe and waits for it to end; returns its exit code.
@@ -122,18 +121,9 @@ namespace Downloader.Tests
             return process;
         }
 
-        private void Collect(List<string> lines, string line)
+        private static void Collect(List<string> lines, string line)
         {
-            if (line == null)
-            {
-                return;
-            }
-
-            if (lines == null)
-            {
-                lock (output) output.AppendLine(line);
-            }
-            else
+            if (line != null)
             {
                 lock (lines) lines.Add(line);
             }

@@ -79,12 +79,13 @@ namespace Downloader
 
         private async Task<string> DownloadAsync(string url)
         {
-            var file = Path.Combine(Program.localAppDataPath, Path.GetFileName(new Uri(url).LocalPath));
+            var uri = new Uri(url);
+            var file = Path.Combine(Program.localAppDataPath, Path.GetFileName(uri.LocalPath));
 
             using (var wc = new WebClient())
             {
                 wc.DownloadProgressChanged += (s, e) => progressBar.Value = e.ProgressPercentage;
-                await wc.DownloadFileTaskAsync(new Uri(url), file);
+                await wc.DownloadFileTaskAsync(uri, file);
             }
 
             return file;
